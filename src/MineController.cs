@@ -1,0 +1,21 @@
+using UnityEngine;
+
+
+public class MineController : MonoBehaviour{
+
+	public GameObject _Explosion;
+
+	/// <summary>
+	/// Objects with no rigidbody pass over the mine without setting it off. The explosion is
+	/// parented to the root of whatever triggered it so it moves along with it, and the mine goes
+	/// off only once.
+	/// </summary>
+	void OnTriggerEnter(Collider other){
+		if (other.rigidbody == null) return;
+		other.rigidbody.AddForce(Vector3.up*5000);
+		GameObject explosion = Instantiate (_Explosion, transform.position + Vector3.up, Quaternion.identity) as GameObject;
+		explosion.transform.parent = other.transform.root;
+		Destroy (gameObject);
+	}
+
+}
