@@ -6,19 +6,11 @@ public class AdmobAd
 {
 	static AdmobAd instance;
 
-	public static AdmobAd Instance ()
-	{
-		if (instance == null)
-			instance = new AdmobAd ();
-		return instance;
-	}
+	public static AdmobAd Instance () => instance ??= new AdmobAd ();
 
 	public void Init (string adUnitId) { }
 
 	public void LoadInterstitialAd () { }
 
-	public void ShowInterstitialAd ()
-	{
-		Console.WriteLine ("interstitial ad");
-	}
+	public void ShowInterstitialAd () => Console.WriteLine ("interstitial ad");
 }

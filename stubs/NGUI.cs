@@ -25,10 +25,7 @@ public class EventDelegate
 	public delegate void Callback ();
 	readonly Callback callback;
 
-	public EventDelegate (Callback call)
-	{
-		callback = call;
-	}
+	public EventDelegate (Callback call) => callback = call;
 
 	// What a click on a button does with its onClick list.
 	public static void Execute (List<EventDelegate> list)
@@ -51,10 +48,7 @@ public class TweenAlpha : MonoBehaviour
 		value = from;
 	}
 
-	public void Play ()
-	{
-		playing = true;
-	}
+	public void Play () => playing = true;
 
 	void Update ()
 	{

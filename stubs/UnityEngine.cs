@@ -268,7 +268,6 @@ public static class PlayerPrefs
 	public static void SetFloat (string key, float value) => Prefs[key] = value.ToString (invariant);
 	public static void SetString (string key, string value) => Prefs[key] = value;
 	public static void DeleteKey (string key) => Prefs.Remove (key);
-	public static void DeleteAll () => Prefs.Clear ();
 
 	public static void Save ()
 	{
