@@ -49,10 +49,11 @@ public class MenuManager : MonoBehaviour
 	private UIButton[] _inHouseButtons;
 	
 	public void InHouseAdLoaded (Texture2D texture, string url){
-		// Assumes the two arrays are the same length. Each call adds another click handler, so
-		// loading twice opens the URL twice.
+		// Assumes the two arrays are the same length. Each call's click handler takes the place of
+		// the one before.
 		for (int i = 0; i < _inHouseAds.Length; i ++){
 			_inHouseAds[i].mainTexture = texture;
+			_inHouseButtons[i].onClick.Clear();
 			_inHouseButtons[i].onClick.Add(new EventDelegate(() => {
 				Application.OpenURL(url);
 			}));
@@ -103,6 +104,7 @@ public class MenuManager : MonoBehaviour
 			if (_LevelTimer > 1 && _AirTimerLabel && !_IsOnGround) {
 				_AirTimer += Time.deltaTime;
 				if (_AirTimer > 1) {
+					_AirTimerLabel.gameObject.SetActive (true);
 					_AirTimerLabel.text = "AIR TIME: " + _AirTimer.ToString ("F2") + " S";
 				}
 			}
@@ -237,7 +239,8 @@ public class MenuManager : MonoBehaviour
 
 	public void RestartButtonEnd(){
 		// A hold of a second or more restarts from the start of the course; a shorter tap restarts
-		// from the saved checkpoint.
+		// from the saved checkpoint. Once Update has restarted a long hold, the release does nothing.
+		if (_RestartTimer < 0) return;
 		if (_RestartTimer >= 1) {
 			RestartCourse();
 		} else {					
