@@ -59,24 +59,19 @@ public static class Scene
 		m._CrashedScreen = Screen ("CrashedScreen", ui);
 		m._GameScreen1 = Screen ("GameScreen1", ui);
 		m._GameScreen2 = Screen ("GameScreen2", ui);
-		m._BGPanel = Screen ("BGPanel", ui);
-		m._PiratePanel = Screen ("PiratePanel", ui);
 		m._TapToContinue = Screen ("TapToContinue", m._CrashedScreen);
 		Wire ("_skipButton", Screen ("SkipButton", m._CrashedScreen));
 
-		m._MoreGamesLabel = Label ("MoreGames Label", m._MainMenu);
 		m._LoadingLabel = Label ("Loading Label", m._LoadScreen);
 		m._LevelLabel = Label ("Level Label", m._LoadScreen);
 		m._TimeLabel = Label ("Time Label", m._GameScreen1);
 		m._AirTimerLabel = Label ("AirTimer Label", m._GameScreen1);
 		m._WinLabel = Label ("Win Label", m._WinScreen);
 		m._Overlay = Child ("Overlay", ui).AddComponent<TweenAlpha> ();
-		m._RestartLevel = Child ("Restart Button", m._GameScreen1).AddComponent<UIButton> ();
 		m._SoundButton = Child ("Sound Button", ui).AddComponent<UIButton> ();
 
 		m._CameraShake = camera.GetComponent<CameraShake> ();
 		m._SFXSource = camera.GetComponent<AudioSource> ();
-		m._AmbienceSource = camera.AddComponent<AudioSource> ();
 		m._MusicAudioSource = camera.AddComponent<AudioSource> ();
 		m._MusicAudioSource.volume = 0;
 		m._CountDownClip = new AudioClip { name = "CountDown" };
