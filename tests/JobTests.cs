@@ -224,8 +224,10 @@ public class JobTests
 	public void MineThrowsTheBikeUpAndExplodesUnderIt ()
 	{
 		Play (1);
+		GameObject mine = GameObject.Find ("Mine");
 		Run ("mine");
-		Assert.True (Bike.GetComponent<Rigidbody> ().velocity.y > 0);
+		mine.SendMessage ("OnTriggerEnter", Bike.GetComponent<Collider> ());
+		Assert.Equal (1, Bike.GetComponent<Rigidbody> ().velocity.y);
 		Assert.Null (GameObject.Find ("Mine"));
 		Transform explosion = GameObject.Find ("Explosion(Clone)").transform;
 		Assert.Equal (Bike.transform, explosion.parent);
