@@ -336,7 +336,6 @@ public class MenuManager : MonoBehaviour
 		                                   t.Milliseconds/10);	
 		_TimeLabel.text = string.Empty+_timeString;											   
 		
-		GameObject airTimerLabel = GameObject.Find ("AirTimer Label");
 		_AirTimerLabel.gameObject.SetActive(false);		
 
 		_Crashed = false;
