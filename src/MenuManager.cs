@@ -97,7 +97,7 @@ public class MenuManager : MonoBehaviour
 				                                    t.Minutes, 
 				                                    t.Seconds, 
 				                                    t.Milliseconds / 10);					
-				_TimeLabel.text = string.Empty + _timeString;
+				_TimeLabel.text = _timeString;
 			}
 			// Air time only counts once the level clock passes one second, and the label only
 			// updates after a full second off the ground.
@@ -320,7 +320,7 @@ public class MenuManager : MonoBehaviour
 			// inside the ground.
 			player = Instantiate (_MotorCyclePrefab, checkpoint.transform.position+new Vector3(0,2,0), Quaternion.Euler (0, 90, 0)) as GameObject;
 			// Restores the clock saved with the checkpoint so the run keeps its elapsed time.
-			_LevelTimer = PlayerPrefs.GetFloat ("CheckPointTime" + Instance._LevelNumber);
+			_LevelTimer = PlayerPrefs.GetFloat ("CheckPointTime" + _LevelNumber);
 		}			
 		else{
 			player = Instantiate (_MotorCyclePrefab, startPosition.transform.position, Quaternion.Euler (0, 90, 0)) as GameObject;
@@ -334,7 +334,7 @@ public class MenuManager : MonoBehaviour
 		                                   t.Minutes, 
 		                                   t.Seconds, 
 		                                   t.Milliseconds/10);	
-		_TimeLabel.text = string.Empty+_timeString;											   
+		_TimeLabel.text = _timeString;											   
 		
 		_AirTimerLabel.gameObject.SetActive(false);		
 
@@ -441,7 +441,7 @@ public class MenuManager : MonoBehaviour
 		_LevelNumber++;
 		// Levels above 10 send the player back to the main menu.
 		if (_LevelNumber < 11) {
-			if(skipped == false){				
+			if(!skipped){				
 				AdmobAd.Instance().ShowInterstitialAd();
 			}
 			// Loading the next level resets the crash count, so the ad cycle starts over.
